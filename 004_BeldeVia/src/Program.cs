@@ -330,6 +330,11 @@ namespace BeldeVia
 							// than as CancelKeyPress, so this thread watches for it.
 							return true;
 						});
+						// Only Windows has a console control handler; elsewhere Ctrl-C is watched below.
+						if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+						{
+							SetConsoleCtrlHandler(handler, true);
+						}
 						Console.CancelKeyPress += (object o, ConsoleCancelEventArgs a) =>
 						{
 							exitEvent.Set();
@@ -356,6 +361,19 @@ namespace BeldeVia
 							Console.WriteLine("Ctrl-C (delegate) occured");
 							exitEvent.Set();
 						};
+						// Mono raises no CancelKeyPress while input is redirected: wait for SIGINT with its Mono.Posix.
+						var unixSignal = Type.GetType("Mono.Unix.UnixSignal, Mono.Posix, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
+						if (unixSignal != null)
+						{
+							var sigint = Enum.Parse(unixSignal.Assembly.GetType("Mono.Unix.Native.Signum"), "SIGINT");
+							var signal = (WaitHandle)Activator.CreateInstance(unixSignal, sigint);
+							new Thread(() =>
+							{
+								signal.WaitOne();
+								Console.WriteLine("Ctrl-C (delegate) occured");
+								exitEvent.Set();
+							}) { IsBackground = true }.Start();
+						}
 					}
 					exitEvent.WaitOne();
 
@@ -447,5 +465,8 @@ namespace BeldeVia
 
 		private delegate bool ConsoleEventDelegate(int eventType);
 		static ConsoleEventDelegate handler;
+
+		[DllImport("kernel32.dll")]
+		private static extern bool SetConsoleCtrlHandler(ConsoleEventDelegate callback, bool add);
 	}
 }

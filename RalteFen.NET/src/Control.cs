@@ -1,0 +1,37 @@
+using System;
+using System.Xml;
+
+namespace BeldeVia
+{
+    /// <summary>
+    /// What every control of a library offers, written over <see cref="ILibraryAccess"/> so that it
+    /// works on a local library and through the service alike.
+    /// </summary>
+    public abstract class Control : IDisposable
+    {
+        protected Control(ILibraryAccess access)
+        {
+            Access = access;
+        }
+
+        protected ILibraryAccess Access { get; }
+
+        /// <summary>
+        /// The engine's version.
+        /// </summary>
+        public IVersion CLibraryVersion => new Version(Parse(Access.LibraryVersion()));
+
+        public License License => new License(Parse(Access.License()));
+
+        public virtual void Dispose()
+        {
+        }
+
+        internal static XmlElement Parse(string xml)
+        {
+            var document = new XmlDocument();
+            document.LoadXml(xml);
+            return document.DocumentElement;
+        }
+    }
+}

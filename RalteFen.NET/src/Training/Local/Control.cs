@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace BeldeVia.Training.Local
+{
+    /// <summary>
+    /// A training control of the engine in this process.
+    /// </summary>
+    public class Control : BeldeVia.Local.Control
+    {
+        public Control(LibraryAccess access, GpuMode gpuMode, List<string> gpuDevices, bool debugLogging) : base(access, gpuMode, gpuDevices, debugLogging)
+        {
+            Workspaces = new WorkspaceList(access);
+        }
+
+        public WorkspaceList Workspaces { get; }
+    }
+}
