@@ -84,7 +84,7 @@ namespace BeldeVia.Remote.Service.Http
                     served = areas.TryGetValue(path[0], out area);
                 }
                 var call = served && path.Length == 2
-                    ? new[] { area.Key }.Concat(area.Key.GetInterfaces()).SelectMany(i => i.GetMethods()).FirstOrDefault(m => m.Name == path[1])
+                    ? new[] { area.Key }.Concat(area.Key.GetInterfaces()).Where(typeof(ILibraryAccess).IsAssignableFrom).SelectMany(i => i.GetMethods()).FirstOrDefault(m => m.Name == path[1])
                     : null;
                 if (call == null)
                 {
