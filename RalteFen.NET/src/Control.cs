@@ -21,7 +21,20 @@ namespace BeldeVia
         /// </summary>
         public IVersion CLibraryVersion => new Version(Parse(Access.LibraryVersion()));
 
-        public License License => new License(Parse(Access.License()));
+        public License License => new License(Access);
+
+        /// <summary>
+        /// The library's log: &lt;log start&gt; with &lt;rec level time&gt; records.
+        /// </summary>
+        public XmlDocument LogMessages
+        {
+            get
+            {
+                var document = new XmlDocument();
+                document.LoadXml(Access.LogMessages());
+                return document;
+            }
+        }
 
         public virtual void Dispose()
         {

@@ -1,11 +1,17 @@
+using System;
+
 namespace BeldeVia
 {
     /// <summary>
-    /// An image handed to or returned by the library, as its encoded bytes.
+    /// An image handed to or returned by the library: its encoded bytes and its size in pixels.
     /// </summary>
-    public interface IImage
+    public interface IImage : IDisposable
     {
         byte[] Data { get; }
+
+        int Width { get; }
+
+        int Height { get; }
     }
 
     /// <summary>
@@ -13,6 +19,6 @@ namespace BeldeVia
     /// </summary>
     public interface IImageFactory
     {
-        IImage Create(byte[] data);
+        IImage Create(byte[] data, int width, int height);
     }
 }

@@ -26,7 +26,17 @@ namespace BeldeVia
         string License(ILibraryAccessContext context = null);
 
         /// <summary>
-        /// &lt;workspaces&gt; with a &lt;workspace name modified modified_since_autosave&gt; each.
+        /// Applies a licence update (the text of a ".vlicu" file).
+        /// </summary>
+        void ApplyLicenseUpdate(string update, ILibraryAccessContext context = null);
+
+        /// <summary>
+        /// &lt;log start&gt; with a &lt;rec level time&gt; each, time an "h:m:s" offset from start.
+        /// </summary>
+        string LogMessages(ILibraryAccessContext context = null);
+
+        /// <summary>
+        /// &lt;workspaces&gt; with a &lt;workspace name open modified modified_since_autosave&gt; each.
         /// </summary>
         string ListWorkspaces(ILibraryAccessContext context = null);
 
@@ -34,6 +44,11 @@ namespace BeldeVia
         /// Adds a workspace from its archive.
         /// </summary>
         void AddWorkspace(WorkspaceName workspace, Stream archive, ILibraryAccessContext context = null);
+
+        /// <summary>
+        /// The archive a runtime library takes.
+        /// </summary>
+        Stream ExportRuntimeWorkspaceToMemory(WorkspaceName workspace, ILibraryAccessContext context = null);
     }
 
     /// <summary>

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.IO;
+
 namespace BeldeVia
 {
     /// <summary>
@@ -7,6 +10,19 @@ namespace BeldeVia
     {
         string DisplayName { get; }
 
-        bool IsModified { get; }
+        bool IsOpen { get; }
+
+        /// <summary>
+        /// The archive a runtime library takes.
+        /// </summary>
+        Stream ExportRuntimeWorkspace();
+    }
+
+    /// <summary>
+    /// A list whose items are known by name.
+    /// </summary>
+    public interface INameList<T>
+    {
+        IEnumerable<string> Names { get; }
     }
 }

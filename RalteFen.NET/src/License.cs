@@ -7,18 +7,26 @@ namespace BeldeVia
     /// </summary>
     public class License
     {
-        private readonly XmlElement element;
+        private readonly ILibraryAccess access;
 
-        public License(XmlElement element)
+        public License(ILibraryAccess access)
         {
-            this.element = element;
+            this.access = access;
         }
 
         public bool GPUOptimization => Granted("GPUOptimization");
 
+        /// <summary>
+        /// Applies a licence update, the text of a ".vlicu" file.
+        /// </summary>
+        public void ApplyUpdate(string update)
+        {
+            access.ApplyLicenseUpdate(update);
+        }
+
         private bool Granted(string feature)
         {
-            foreach (XmlElement node in element.GetElementsByTagName("feature"))
+            foreach (XmlElement node in Control.Parse(access.License()).GetElementsByTagName("feature"))
             {
                 if (node.GetAttribute("name") == feature)
                 {

@@ -15,6 +15,11 @@ namespace RalteFen.Engine
     /// </summary>
     public static class Library
     {
+        /// <summary>
+        /// Log levels: 1 marks a warning.
+        /// </summary>
+        public const int Info = 0, Warning = 1, Debug = 2;
+
         private static readonly object sync = new object();
         private static readonly Dictionary<string, string> config = new Dictionary<string, string>();
         private static readonly List<string> devices = new List<string> { "CPU" };
@@ -51,7 +56,7 @@ namespace RalteFen.Engine
             {
                 selectedDevices.Clear();
                 selectedDevices.AddRange(mode == "OFF" ? new[] { "CPU" } : ids.Any() ? ids : devices);
-                Log("info", $"compute devices initialized ({mode}): {string.Join(",", selectedDevices)}");
+                Log(Info, $"compute devices initialized ({mode}): {string.Join(",", selectedDevices)}");
             }
         }
 
@@ -76,8 +81,16 @@ namespace RalteFen.Engine
             lock (sync)
             {
                 config[setting.Substring(0, separator)] = setting.Substring(separator + 1);
-                Log("debug", "config " + setting);
+                Log(Debug, "config " + setting);
             }
+        }
+
+        /// <summary>
+        /// A licence update is signed for a dongle; this licence takes none.
+        /// </summary>
+        public static void ApplyLicenseUpdate(string update)
+        {
+            throw new InvalidOperationException("The licence update is not valid for this licence.");
         }
 
         /// <summary>
@@ -96,7 +109,7 @@ namespace RalteFen.Engine
             lock (sync)
             {
                 debugFile = sink == "Full" ? file : null;
-                Log("info", "debug infos " + sink);
+                Log(Info, "debug infos " + sink);
             }
         }
 
@@ -111,11 +124,11 @@ namespace RalteFen.Engine
             }
         }
 
-        internal static void Log(string level, string text)
+        internal static void Log(int level, string text)
         {
             lock (sync)
             {
-                if (level == "debug" && !(config.TryGetValue("log_level", out var logLevel) && logLevel == "debug"))
+                if (level == Debug && !(config.TryGetValue("log_level", out var logLevel) && logLevel == "debug"))
                 {
                     return;
                 }

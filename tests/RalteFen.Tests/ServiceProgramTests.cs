@@ -69,7 +69,7 @@ namespace RalteFen.Tests
 
             ServiceHelper.Interrupt(service);
             Assert.Contains("Shutting down service.", ServiceHelper.Read(output));
-            Assert.Contains("[info] debug infos Full", ServiceHelper.Read(output));
+            Assert.Contains("[0] debug infos Full", ServiceHelper.Read(output));
 
             var restarted = new StringBuilder();
             service = ServiceHelper.Start(restarted, "--runtime-workspace-path=" + directory, "--http-address=" + address);

@@ -48,7 +48,19 @@ namespace BeldeVia.Local
 
         public string License(ILibraryAccessContext context = null) => Library.License();
 
+        public void ApplyLicenseUpdate(string update, ILibraryAccessContext context = null)
+        {
+            Call(() => Library.ApplyLicenseUpdate(update));
+        }
+
+        public string LogMessages(ILibraryAccessContext context = null) => Library.LogMessages();
+
         public string ListWorkspaces(ILibraryAccessContext context = null) => Store.List();
+
+        public Stream ExportRuntimeWorkspaceToMemory(WorkspaceName workspace, ILibraryAccessContext context = null)
+        {
+            return Call(() => Store.ExportRuntime(workspace.Name));
+        }
 
         public void AddWorkspace(WorkspaceName workspace, Stream archive, ILibraryAccessContext context = null)
         {

@@ -13,17 +13,19 @@ namespace BeldeVia.Training
     public class WorkspaceList : IEnumerable<IWorkspace>, INotifyCollectionChanged
     {
         private readonly ILibraryAccess access;
+        private readonly IImageFactory imageFactory;
         private readonly Dictionary<string, Workspace> workspaces = new Dictionary<string, Workspace>();
 
-        public WorkspaceList(ILibraryAccess access)
+        public WorkspaceList(ILibraryAccess access, IImageFactory imageFactory)
         {
             this.access = access;
+            this.imageFactory = imageFactory;
         }
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
         /// <summary>
-        /// Adds a workspace from its archive (".vwsa").
+        /// Adds a workspace from its archive (".vwsa"); it is open.
         /// </summary>
         public IWorkspace Add(string name, Stream archive)
         {
@@ -40,7 +42,7 @@ namespace BeldeVia.Training
             {
                 foreach (var name in names.Where(n => !workspaces.ContainsKey(n)))
                 {
-                    workspaces[name] = new Workspace(access, new WorkspaceName(name));
+                    workspaces[name] = new Workspace(access, new WorkspaceName(name), imageFactory);
                 }
                 return names.Select(n => (IWorkspace)workspaces[n]).ToList().GetEnumerator();
             }

@@ -16,12 +16,15 @@ namespace BeldeVia.Remote.Service.Http
     /// that call of the library's interface; a stream parameter is the request body. A text result
     /// is answered as XML, a stream as bytes, nothing as 204; a refused call is answered 400
     /// (invalid argument), 403 (not supported), 409 (logic) or 500 with the message as text.
+    /// "/" answers &lt;service id cloud&gt;; every answer carries the service's id in "X-Service-Id", so
+    /// that a client sees when another service took the address.
     /// </summary>
     public class Service : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, KeyValuePair<Type, ILibraryAccess>> areas = new Dictionary<string, KeyValuePair<Type, ILibraryAccess>>();
         private readonly IImageFactory imageFactory;
+        private readonly string id = Guid.NewGuid().ToString();
 
         public Service(IImageFactory imageFactory, params string[] addresses)
         {
@@ -74,9 +77,15 @@ namespace BeldeVia.Remote.Service.Http
         private void Handle(HttpListenerContext context)
         {
             var response = context.Response;
+            response.AddHeader("X-Service-Id", id);
             try
             {
                 var path = context.Request.Url.AbsolutePath.Trim('/').Split('/');
+                if (path[0] == "")
+                {
+                    Answer(response, 200, "text/xml", Encoding.UTF8.GetBytes($"<service id=\"{id}\" cloud=\"false\"/>"));
+                    return;
+                }
                 KeyValuePair<Type, ILibraryAccess> area;
                 bool served;
                 lock (areas)
