@@ -309,7 +309,6 @@ namespace BeldeVia
 						}
 					}
 					Console.ResetColor();
-					Console.WriteLine("\nHit Ctrl-C to stop ...");
 
 					ManualResetEvent exitEvent = new ManualResetEvent(false);
 
@@ -375,6 +374,8 @@ namespace BeldeVia
 							}) { IsBackground = true }.Start();
 						}
 					}
+					// Told only once Ctrl-C is watched for, so that it is never missed.
+					Console.WriteLine("\nHit Ctrl-C to stop ...");
 					exitEvent.WaitOne();
 
 					// Shutdown

@@ -13,7 +13,7 @@ namespace BeldeVia.Remote.Client
         private readonly object sync = new object();
         private readonly Action ping;
         private SynchronizationContext context;
-        private Timer timer;
+        private readonly ManualResetEvent disposed = new ManualResetEvent(false);
         private string serviceId;
         private bool timedOut;
         private bool changed;
@@ -47,7 +47,14 @@ namespace BeldeVia.Remote.Client
         {
             serviceId = id;
             context = synchronizationContext;
-            timer = new Timer(_ => Ping(), null, Interval, Interval);
+            // Pings on a thread of its own, so that waiting for the service never holds a pool thread.
+            new Thread(() =>
+            {
+                while (!disposed.WaitOne(Interval))
+                {
+                    Ping();
+                }
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>
@@ -91,7 +98,7 @@ namespace BeldeVia.Remote.Client
 
         public void Dispose()
         {
-            timer?.Dispose();
+            disposed.Set();
         }
 
         private void Ping()

@@ -78,6 +78,8 @@ namespace BeldeVia.Remote.Client.Http
                 throw new LogicException("Not connected to a service.");
             }
             var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, new Uri(address, path)) { Content = body };
+            // No kept-alive connection outlives a service that stopped.
+            request.Headers.ConnectionClose = true;
             HttpResponseMessage response;
             try
             {
@@ -90,7 +92,12 @@ namespace BeldeVia.Remote.Client.Http
                 {
                     throw new TimeoutException($"The service at {address} did not answer in time.");
                 }
-                throw ex.GetBaseException() as SocketException ?? ex.InnerException;
+                var cause = ex.InnerException;
+                while (cause.InnerException != null && !(cause is SocketException))
+                {
+                    cause = cause.InnerException;
+                }
+                throw cause as SocketException ?? ex.InnerException;
             }
             Monitor.Answered(response.Headers.TryGetValues("X-Service-Id", out var ids) ? ids.First() : null);
             if (response.IsSuccessStatusCode)

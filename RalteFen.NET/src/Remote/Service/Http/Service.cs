@@ -70,7 +70,8 @@ namespace BeldeVia.Remote.Service.Http
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                // A thread each, so that long calls never wait for the thread pool.
+                new Thread(() => Handle(context)) { IsBackground = true }.Start();
             }
         }
 
