@@ -57,7 +57,7 @@ namespace RalteFen.Tests
             Assert.Equal("b.png[0]", keys.Single().ToString());
             Assert.Equal(new[] { "b.png", "a.png" }, stream.Database.List("", "name", false).Select(k => k.ToString()));
             Assert.Equal(new byte[] { 4, 5 }, red.GetViewImage(keys[0], "RGB", 0).Data);
-            var view = (ILabeledView)red.GetMarking(keys[0]).Views[keys[0].Index];
+            var view = Assert.IsAssignableFrom<IRedView>(red.GetMarking(keys[0]).Views[keys[0].Index]);
             Assert.False(view.Train);
             Assert.Equal(new[] { "bad" }, view.Labels);
 

@@ -98,7 +98,7 @@ namespace BeldeVia.Training
 
         public IMarking GetMarking(ViewKey key)
         {
-            return new Marking(Control.Parse(Workspace.Access.GetMarking(Workspace.Name, stream.Name, ToolName, key.SampleName)));
+            return new Marking(Control.Parse(Workspace.Access.GetMarking(Workspace.Name, stream.Name, ToolName, key.SampleName)), Tool?.Type);
         }
     }
 

@@ -63,7 +63,7 @@ namespace BeldeVia.Training
         public ISample Process(IImage image)
         {
             var xml = workspace.Run(() => workspace.Access.Process(workspace.Name, Name, new MemoryStream(image.Data), image.Width, image.Height));
-            return new Sample(image, Control.Parse(xml));
+            return new Sample(image, Control.Parse(xml), Tools);
         }
     }
 }
