@@ -98,7 +98,7 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro
 					// If the selected subjects are in different sub tasks we want to print an error and empty the collection
 					if (subjects.Select(o => o.Source).Select(s => s.ParentSubTask).Distinct().Count() > 1)
 					{
-						MessageBoxHelper.ShowError(Resources.ErrorDifferentSubTasks, Resources.Error);
+						MessageBoxHelper.ShowError(Properties.Resources.ErrorDifferentSubTasks, Properties.Resources.Error);
 						subjects.Clear();
 						return;
 					}
@@ -108,7 +108,7 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro
 				catch (Exception ex)
 				{
 					// Failures are logged and not rethrown, so loading goes on.
-					SystemLog.WriteException(Resources.FailedToBind, ex);
+					SystemLog.WriteException(Properties.Resources.FailedToBind, ex);
 				}
 			}
 		}

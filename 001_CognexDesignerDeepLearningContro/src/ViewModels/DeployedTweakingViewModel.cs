@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using BeldeVia;
+using Exception = System.Exception;
 
 namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels
 {
