@@ -30,3 +30,15 @@ namespace BeldeVia
         Full,
     }
 }
+
+namespace BeldeVia
+{
+    /// <summary>
+    /// What a stream's tools are used for: trained on their databases, or run on new images.
+    /// </summary>
+    public enum RunMode
+    {
+        Training,
+        Run,
+    }
+}

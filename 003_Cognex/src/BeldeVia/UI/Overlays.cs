@@ -28,10 +28,15 @@ namespace BeldeVia.UI
         /// </summary>
         public static BitmapSource BitmapSource(this IImage image)
         {
+            return image is WpfImage wpfImage ? wpfImage.BitmapSource() : Decode(image.Data);
+        }
+
+        internal static BitmapSource Decode(byte[] data)
+        {
             var bitmap = new BitmapImage();
             bitmap.BeginInit();
             bitmap.CacheOption = BitmapCacheOption.OnLoad;
-            bitmap.StreamSource = new MemoryStream(image.Data);
+            bitmap.StreamSource = new MemoryStream(data);
             bitmap.EndInit();
             bitmap.Freeze();
             return bitmap;
