@@ -150,6 +150,11 @@ namespace BeldeVia.Training
     {
         IImage Image { get; }
 
+        /// <summary>
+        /// The tools of the stream that processed the image.
+        /// </summary>
+        IEnumerable<ITool> Tools { get; }
+
         IReadOnlyDictionary<string, IMarking> Markings { get; }
     }
 
@@ -236,11 +241,14 @@ namespace BeldeVia.Training
         internal Sample(IImage image, XmlElement element, ToolList tools)
         {
             Image = image;
+            Tools = tools;
             Markings = element.SelectNodes("view").Cast<XmlElement>().GroupBy(v => v.GetAttribute("tool"))
                 .ToDictionary(g => g.Key, g => (IMarking)new Marking(element, tools.Descendants.First(t => t.Name == g.Key).Type, g));
         }
 
         public IImage Image { get; }
+
+        public IEnumerable<ITool> Tools { get; }
 
         public IReadOnlyDictionary<string, IMarking> Markings { get; }
     }
