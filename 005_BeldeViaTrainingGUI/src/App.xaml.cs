@@ -1,5 +1,6 @@
 using BeldeVia.Common;
 using BeldeVia.Common.Utilities;
+using BeldeVia.Common.CommandLine;
 using BeldeVia.Remote.Client;
 using BeldeVia.Training.GUI.Properties;
 using BeldeVia.Training.Local;
@@ -109,24 +110,24 @@ namespace BeldeVia.Training.GUI
             {
                 try
                 {
-                    var resetSettings = MessageBox.Show(Properties.Resources.CorruptedSettings,
-                        Properties.Resources.StartingRaltefenSuite, MessageBoxButton.OKCancel,
+                    var resetSettings = MessageBox.Show(BeldeVia.Training.GUI.Properties.Resources.CorruptedSettings,
+                        BeldeVia.Training.GUI.Properties.Resources.StartingRaltefenSuite, MessageBoxButton.OKCancel,
                         MessageBoxImage.Hand);
                     if (resetSettings == MessageBoxResult.OK)
                     {
                         // Deleting the file makes the next start use default settings. The process
                         // exits in both branches, so the user has to start again.
                         File.Delete(e.Filename);
-                        MessageBox.Show(Properties.Resources.RestoreSuccess,
-                            Properties.Resources.StartingRaltefenSuite, MessageBoxButton.OK,
+                        MessageBox.Show(BeldeVia.Training.GUI.Properties.Resources.RestoreSuccess,
+                            BeldeVia.Training.GUI.Properties.Resources.StartingRaltefenSuite, MessageBoxButton.OK,
                             MessageBoxImage.Asterisk);
                     }
                     Environment.Exit(0);
                 }
                 catch (BeldeVia.Exception)
                 {
-                    MessageBox.Show(string.Format(Properties.Resources.RestoreFailure, e.Filename),
-                        Properties.Resources.StartingRaltefenSuite, MessageBoxButton.OK,
+                    MessageBox.Show(string.Format(BeldeVia.Training.GUI.Properties.Resources.RestoreFailure, e.Filename),
+                        BeldeVia.Training.GUI.Properties.Resources.StartingRaltefenSuite, MessageBoxButton.OK,
                         MessageBoxImage.Hand);
                     Environment.Exit(-1);
                 }
@@ -466,7 +467,7 @@ namespace BeldeVia.Training.GUI
 
         private void ConnectToService()
         {
-            startupDialog.InitializingMessage = Properties.Resources.Startup_InitializingRemoteMessage;
+            startupDialog.InitializingMessage = BeldeVia.Training.GUI.Properties.Resources.Startup_InitializingRemoteMessage;
 
             EventHandler timeoutHandler = (o, e) =>
             {
@@ -535,10 +536,10 @@ namespace BeldeVia.Training.GUI
                         
             if (guiVersionString != $"{wsVersion.Major}.{wsVersion.Minor}.{wsVersion.Revision}.{wsVersion.Build}")
             {
-                MessageBoxResult result = MessageBox.Show($"{string.Format(Properties.Resources.Startup_VersionMismatchMessage, guiVersionString, wsVersion)}", Properties.Resources.VersionMismatch, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+                MessageBoxResult result = MessageBox.Show($"{string.Format(BeldeVia.Training.GUI.Properties.Resources.Startup_VersionMismatchMessage, guiVersionString, wsVersion)}", BeldeVia.Training.GUI.Properties.Resources.VersionMismatch, MessageBoxButton.YesNo, MessageBoxImage.Warning);
                 if (result == MessageBoxResult.No)
                 {
-                    startupDialog.InitializingMessage = Properties.Resources.Disconnecting;
+                    startupDialog.InitializingMessage = BeldeVia.Training.GUI.Properties.Resources.Disconnecting;
                     if (control != null)
                     {
                         control.Dispose();
@@ -576,7 +577,7 @@ namespace BeldeVia.Training.GUI
 
         private void StartLocally()
         {
-            startupDialog.InitializingMessage = Properties.Resources.Startup_InitializingLocalMessage;
+            startupDialog.InitializingMessage = BeldeVia.Training.GUI.Properties.Resources.Startup_InitializingLocalMessage;
 
             var workspaceManager = new WorkspaceDirectory()
             {

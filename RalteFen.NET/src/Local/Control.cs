@@ -36,5 +36,13 @@ namespace BeldeVia.Local
         {
             access.OptimizedGpuMemory(bytes);
         }
+
+        /// <summary>
+        /// The largest block of optimized GPU memory one tool may take.
+        /// </summary>
+        public void OptimizedGPUMemoryMaxBinSize(ulong bytes)
+        {
+            access.GlobalConfig("optimized_gpu_memory_max_bin_size=" + bytes);
+        }
     }
 }

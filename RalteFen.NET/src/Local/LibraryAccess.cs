@@ -19,6 +19,22 @@ namespace BeldeVia.Local
         protected WorkspaceStore Store { get; }
 
         /// <summary>
+        /// The engine library the user chose among several found (null: the one beside the program).
+        /// The engine stand-in is linked with the program, so the choice is only logged.
+        /// </summary>
+        public static string LibraryPath
+        {
+            get { return libraryPath; }
+            set
+            {
+                libraryPath = value;
+                Library.GlobalConfig("library_path=" + value);
+            }
+        }
+
+        private static string libraryPath;
+
+        /// <summary>
         /// The version of this suite with the engine's version as its &lt;library&gt; child.
         /// </summary>
         public static string Version()

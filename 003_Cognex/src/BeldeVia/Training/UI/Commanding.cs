@@ -61,4 +61,26 @@ namespace BeldeVia.Training.UI
         {
         }
     }
+
+    /// <summary>
+    /// The protocol the GUI's control talks to its library with.
+    /// </summary>
+    public enum ControlProtocol
+    {
+        Local,
+        Http,
+    }
+
+    /// <summary>
+    /// The protocol of the current session, for the panels whose jobs differ with it.
+    /// </summary>
+    public static class ControlProtocolType
+    {
+        public static ControlProtocol Current { get; private set; }
+
+        public static void Initialize(ControlProtocol protocol)
+        {
+            Current = protocol;
+        }
+    }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using BeldeVia.UI;
 using Microsoft.Win32;
 using RalteFen.NET.UI.Interfaces;
 
@@ -73,7 +72,7 @@ namespace BeldeVia.Training.UI
         /// <summary>
         /// Exports a workspace's runtime archive to the service at an address under a name.
         /// </summary>
-        public Action<BeldeVia.IWorkspace, string, string> ExportToService { get; set; }
+        public Action<IWorkspace, string, string> ExportToService { get; set; }
 
         /// <summary>
         /// True when the licence allows exports to a runtime service.

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Threading;
+using BeldeVia;
+using BeldeVia.Common.CommandLine;
+using BeldeVia.Training.GUI;
+using BeldeVia.Training.UI.ViewModels;
+using BeldeVia.UI;
+using Xunit;
+
+namespace RalteFen.Tests
+{
+    /// <summary>
+    /// What of the training GUI and its UI library runs without WPF.
+    /// </summary>
+    public class GuiTests
+    {
+        [Fact]
+        public void GuiOptionsLeaveFilesToTheProgram()
+        {
+            var options = CommandLineParser.Parse(new[] { "a.vwsa", "--set-locale=zh", "--enable-preview-mode=false", "--optimized-gpu-memory", "1", "--optimized-gpu-memory-max-bin-size=4096" }, new RalteFenGuiCommandLineOptions(), false);
+            Assert.Equal("zh", options.SetLocale.Value);
+            Assert.False(options.EnablePreviewMode.Value.Value);
+            Assert.Null(new RalteFenGuiCommandLineOptions().EnablePreviewMode.Value);
+            Assert.Equal(OptimizedGpuMemoryOverride.Set, options.OptimizedGpuMemoryOverride.Value);
+            Assert.Equal(1024UL * 1024, options.OptimizedGpuMemoryBytes);
+            Assert.True(options.OptimizedGpuMemoryMaxBinSizeOverride);
+            Assert.Equal(4096UL, options.OptimizedGpuMemoryMaxBinSizeBytes.Value);
+            Assert.Equal(GpuMode.SingleDevicePerTool, options.GpuMode.Value);
+        }
+
+        [Fact]
+        public void ThePipeHandsOverEachTextASecondInstanceSends()
+        {
+            var received = new System.Collections.Concurrent.BlockingCollection<string>();
+            var server = new PipeServer(received.Add);
+            server.Listen();
+            try
+            {
+                foreach (var file in new[] { "a.vwsa", "b.vwsa" })
+                {
+                    using (var client = new NamedPipeClientStream(".", PipeServer.PipeName, PipeDirection.Out))
+                    {
+                        client.Connect(2000);
+                        var writer = new StreamWriter(client);
+                        writer.Write(file);
+                        writer.Flush();
+                    }
+                }
+                Assert.True(received.TryTake(out var first, 5000));
+                Assert.True(received.TryTake(out var second, 5000));
+                Assert.Equal(new[] { "a.vwsa", "b.vwsa" }, new[] { first, second });
+            }
+            finally
+            {
+                server.ClosePipe();
+            }
+            Thread.Sleep(200);
+            Assert.Throws<TimeoutException>(() => new NamedPipeClientStream(".", PipeServer.PipeName, PipeDirection.Out).Connect(300));
+        }
+
+        [Fact]
+        public void TheServiceLocatorMakesWhatTheGuiRegistered()
+        {
+            RalteFenSuiteServiceLocator.Initialize();
+            Assert.True(ServiceLocator.IsInitialized);
+            Assert.IsType<DatabaseOverviewViewModel>(ServiceLocator.Instance.GetNewInstance<IDatabaseOverviewViewModelFactory>().Create(null));
+            ServiceLocator.Instance.Unregister<IToolParametersViewModelFactory>();
+            Assert.Throws<LogicException>(() => ServiceLocator.Instance.GetNewInstance<IToolParametersViewModelFactory>());
+            RalteFenSuiteServiceLocator.Initialize();
+        }
+
+        [Fact]
+        public void OverviewRatesArePercentages()
+        {
+            Assert.Equal((87.5).ToString("0.0") + "%", DatabaseOverviewViewModel.Percent("0.875"));
+            Assert.Equal("", DatabaseOverviewViewModel.Percent(""));
+        }
+    }
+}
