@@ -17,6 +17,7 @@ using Cognex.ServiceLocator;
 using Microsoft.Win32;
 using PluginResources.ReportCreator;
 using BeldeVia;
+using Exception = System.Exception;
 using BeldeVia.Training;
 using BeldeVia.Training.UI;
 
@@ -99,7 +100,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Plugins
             // "Analyze" give "Line1 - Analyze".
             var dialog = new SaveFileDialog
             {
-                Title = Resources.CreateDatabaseReport,
+                Title = PluginResources.ReportCreator.Resources.CreateDatabaseReport,
                 Filter = "HTML|*.html",
                 FileName = string.Format("{0} - {1}", tooldatabase.Stream.Workspace.DisplayName,
                     tooldatabase.Tool.Name)
@@ -131,7 +132,10 @@ namespace Cognex.Designer.DeepLearning.IDE.Plugins
         }
     }
 
-    public class ReportCommands
+    /// <summary>
+    /// The report creator's command: its localized name and description, and Ctrl+R.
+    /// </summary>
+    public static class ReportCommands
     {
         private static void RegisterInputGesture(RoutedCommand command, InputGesture gesture)
         {
@@ -148,6 +152,9 @@ namespace Cognex.Designer.DeepLearning.IDE.Plugins
             RegisterInputGesture(CreateReport, new KeyGesture(Key.R, ModifierKeys.Control));
         }
 
-        public static readonly RoutedCommand CreateReport = new RoutedCommand();
+        public static readonly RoutedUICommand CreateReport = new RoutedUICommand(
+            PluginResources.ReportCreator.Resources.CreateReport,
+            PluginResources.ReportCreator.Resources.CreatesAReport,
+            typeof(ReportCommands));
     }
 }

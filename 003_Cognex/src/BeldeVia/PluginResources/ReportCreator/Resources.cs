@@ -12,6 +12,16 @@ namespace PluginResources.ReportCreator
 
         public static CultureInfo Culture { get; set; }
 
+        public static string CreateDatabaseReport => ResourceManager.GetString("CreateDatabaseReport", Culture);
+
+        public static string CreateReport => ResourceManager.GetString("CreateReport", Culture);
+
+        public static string CreatesAReport => ResourceManager.GetString("CreatesAReport", Culture);
+
+        public static string OpenReportCreator => ResourceManager.GetString("OpenReportCreator", Culture);
+
+        public static string ReportCreator => ResourceManager.GetString("ReportCreator", Culture);
+
         public static string AUC => ResourceManager.GetString("AUC", Culture);
 
         public static string Actual => ResourceManager.GetString("Actual", Culture);

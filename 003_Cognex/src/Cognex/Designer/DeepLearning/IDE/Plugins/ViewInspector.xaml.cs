@@ -93,8 +93,13 @@ namespace Cognex.Designer.DeepLearning.IDE.Plugins
             if (BlockEditor == editor)
                 return;
 
+            // The view selected in the bound editor reaches the inspector; an unbound one no longer does.
+            if (BlockEditor != null)
+                BlockEditor.DatabaseExplorer.ViewSelected -= HandleViewChanged;
             BlockEditor = editor;
-
+            viewInspectorControl.Database = editor?.DatabaseExplorer.Database;
+            if (editor != null)
+                editor.DatabaseExplorer.ViewSelected += HandleViewChanged;
         }
 
         private void currentDocumentChanged(object sender, EventArgs e)
