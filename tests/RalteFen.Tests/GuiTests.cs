@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Pipes;
+using System.Linq;
 using System.Threading;
 using BeldeVia;
 using BeldeVia.Common.CommandLine;
@@ -69,6 +70,31 @@ namespace RalteFen.Tests
             ServiceLocator.Instance.Unregister<IToolParametersViewModelFactory>();
             Assert.Throws<LogicException>(() => ServiceLocator.Instance.GetNewInstance<IToolParametersViewModelFactory>());
             RalteFenSuiteServiceLocator.Initialize();
+        }
+
+        [Fact]
+        public void TheExplorersSelectionReachesTheViewerOfItsDatabase()
+        {
+            var access = new BeldeVia.Training.Local.LibraryAccess(new BeldeVia.Training.Local.WorkspaceDirectory { Path = ServiceHelper.TemporaryDirectory() });
+            using (var control = new BeldeVia.Training.Local.Control(access, GpuMode.OFF, new System.Collections.Generic.List<string>(), false))
+            {
+                var tools = control.Workspaces.Add("parts", ObjectModelTests.ArchiveStream()).Streams[0].Tools;
+                var red = tools.First().Database;
+                var explorer = new DatabaseExplorerViewModel(red, tools.First().RecentFilters);
+                var viewer = new ViewerViewModel(red);
+                var otherViewer = new ViewerViewModel(tools.Last().Database);
+
+                explorer.Filter = new BeldeVia.Training.Filter("a.png");
+                explorer.SelectedView = explorer.Views.Single();
+                Assert.Equal(new byte[] { 1, 2, 3 }, viewer.Image.Data);
+                Assert.Single(viewer.Marking.Views);
+                Assert.Null(otherViewer.View);
+                Assert.Equal("a.png", tools.First().RecentFilters.First().Value);
+
+                viewer.Cleanup();
+                explorer.SelectedView = null;
+                Assert.NotNull(viewer.View);
+            }
         }
 
         [Fact]

@@ -32,7 +32,11 @@ namespace BeldeVia.Training.UI
                 header.Text = value == null ? "" : value.DisplayName + (Stream == null ? "" : " / " + Stream.Name);
                 tools.ItemsSource = Stream?.Tools.Descendants.ToList();
                 Tool = null;
-                ToolSelected?.Invoke(null);
+                // With a stream, no tool selected means the stream's own database.
+                if (Stream != null)
+                {
+                    ToolSelected?.Invoke(null);
+                }
             }
         }
 

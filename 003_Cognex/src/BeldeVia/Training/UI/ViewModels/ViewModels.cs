@@ -102,8 +102,17 @@ namespace BeldeVia.Training.UI.ViewModels
         private void Show(ViewKey view)
         {
             View = view;
-            Image = view == null ? null : Database.GetViewImage(view, DisplayChannelFormat, 0);
-            Marking = view == null ? null : (Database as IToolDatabase)?.GetMarking(view);
+            try
+            {
+                Image = view == null ? null : Database.GetViewImage(view, DisplayChannelFormat, 0);
+                Marking = view == null ? null : (Database as IToolDatabase)?.GetMarking(view);
+            }
+            catch (LogicException)
+            {
+                // A sample exported without its image: the view is shown without it.
+                Image = null;
+                Marking = null;
+            }
             RaisePropertyChanged(nameof(View));
             RaisePropertyChanged(nameof(Image));
             RaisePropertyChanged(nameof(Marking));
