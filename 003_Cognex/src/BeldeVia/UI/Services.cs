@@ -44,9 +44,12 @@ namespace BeldeVia.UI
         bool IsPreviewMode { get; set; }
     }
 
-    public class IsExpertModeChangedMessage
+    /// <summary>
+    /// A mode was switched on or off.
+    /// </summary>
+    public abstract class ModeChangedMessage
     {
-        public IsExpertModeChangedMessage(bool value)
+        protected ModeChangedMessage(bool value)
         {
             Value = value;
         }
@@ -54,49 +57,57 @@ namespace BeldeVia.UI
         public bool Value { get; }
     }
 
-    public class IsDlagen1ModeChangedMessage
+    public class IsExpertModeChangedMessage : ModeChangedMessage
     {
-        public IsDlagen1ModeChangedMessage(bool value)
+        public IsExpertModeChangedMessage(bool value) : base(value)
         {
-            Value = value;
         }
-
-        public bool Value { get; }
     }
 
-    public class IsPreviewModeChangedMessage
+    public class IsDlagen1ModeChangedMessage : ModeChangedMessage
     {
-        public IsPreviewModeChangedMessage(bool value)
+        public IsDlagen1ModeChangedMessage(bool value) : base(value)
         {
-            Value = value;
+        }
+    }
+
+    public class IsPreviewModeChangedMessage : ModeChangedMessage
+    {
+        public IsPreviewModeChangedMessage(bool value) : base(value)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Asks the main window about an element of its status bar.
+    /// </summary>
+    public abstract class StatusbarMessage
+    {
+        protected StatusbarMessage(object element)
+        {
+            Element = element;
         }
 
-        public bool Value { get; }
+        public object Element { get; }
     }
 
     /// <summary>
     /// Asks the main window to show an element in its status bar.
     /// </summary>
-    public class AddToStatusbarMessage
+    public class AddToStatusbarMessage : StatusbarMessage
     {
-        public AddToStatusbarMessage(object element)
+        public AddToStatusbarMessage(object element) : base(element)
         {
-            Element = element;
         }
-
-        public object Element { get; }
     }
 
     /// <summary>
     /// Asks the main window to take an element out of its status bar.
     /// </summary>
-    public class RemoveFromStatusbarMessage
+    public class RemoveFromStatusbarMessage : StatusbarMessage
     {
-        public RemoveFromStatusbarMessage(object element)
+        public RemoveFromStatusbarMessage(object element) : base(element)
         {
-            Element = element;
         }
-
-        public object Element { get; }
     }
 }
