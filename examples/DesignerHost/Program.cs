@@ -52,6 +52,15 @@ namespace DesignerHost
             public event EventHandler Stopping;
 
             public bool IsDeployed => true;
+
+            /// <summary>
+            /// Runs or stops the project, as the Designer's run button does.
+            /// </summary>
+            public void Run(DevEnvModeProvider mode, bool run)
+            {
+                (run ? Starting : Stopping)?.Invoke(this, EventArgs.Empty);
+                mode.Mode = run ? DevEnvMode.Run : DevEnvMode.Design;
+            }
         }
 
         [STAThread]
@@ -111,7 +120,15 @@ namespace DesignerHost
             tabs.Items.Add(new TabItem { Header = "Deployed tweaking", Content = tweaking });
             tabs.Items.Add(new TabItem { Header = "Record editor", Content = records });
             var page = new DockPanel();
+            var project = new MenuItem { Header = "Project" };
+            var run = new MenuItem { Header = "Run" };
+            run.Click += (o, a) => host.Run(mode, true);
+            var stop = new MenuItem { Header = "Stop" };
+            stop.Click += (o, a) => host.Run(mode, false);
+            project.Items.Add(run);
+            project.Items.Add(stop);
             var bar = new Menu();
+            bar.Items.Add(project);
             bar.Items.Add(menu);
             DockPanel.SetDock(bar, Dock.Top);
             page.Children.Add(bar);

@@ -23,12 +23,13 @@ namespace BeldeVia.Remote.Service.Http
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, KeyValuePair<Type, ILibraryAccess>> areas = new Dictionary<string, KeyValuePair<Type, ILibraryAccess>>();
-        private readonly IImageFactory imageFactory;
         private readonly string id = Guid.NewGuid().ToString();
 
+        /// <summary>
+        /// A service at the addresses; images pass through it as their encoded bytes, so the factory makes none here.
+        /// </summary>
         public Service(IImageFactory imageFactory, params string[] addresses)
         {
-            this.imageFactory = imageFactory;
             foreach (var address in addresses)
             {
                 listener.Prefixes.Add(address.EndsWith("/") ? address : address + "/");
