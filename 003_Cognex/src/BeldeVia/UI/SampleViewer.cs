@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using BeldeVia.Training;
 using BeldeVia.Training.UI;
 using RalteFen.NET.UI.Interfaces;
@@ -9,27 +10,36 @@ namespace BeldeVia.UI
 {
     /// <summary>
     /// Shows an image a stream processed, with the marking of the tool named ToolName; its buttons,
-    /// one per tool, select that tool.
+    /// one per tool, select that tool. Without a sample only a drop zone at its bottom takes the
+    /// mouse, so that what lies under it stays usable.
     /// </summary>
     public class SampleViewer : DockPanel, ISampleViewer
     {
         private readonly ImageView view = new ImageView();
         private readonly WrapPanel tools = new WrapPanel();
+        private readonly Border dropZone = new Border
+        {
+            Background = Brushes.WhiteSmoke,
+            Padding = new Thickness(8),
+            Child = new TextBlock { Text = BeldeVia.Training.UI.Properties.Resources.SampleViewer_DropHint, HorizontalAlignment = HorizontalAlignment.Center },
+        };
         private ISample sample;
         private string toolName;
 
         public SampleViewer()
         {
             SetDock(tools, Dock.Top);
+            SetDock(dropZone, Dock.Bottom);
             Children.Add(tools);
+            Children.Add(dropZone);
             Children.Add(view);
-            Visibility = Visibility.Collapsed;
+            view.Visibility = Visibility.Collapsed;
         }
 
         public event ToolSelectedHandler ToolSelected;
 
         /// <summary>
-        /// The processed image; null hides the viewer.
+        /// The processed image; null shows the drop zone only.
         /// </summary>
         public ISample Sample
         {
@@ -37,7 +47,9 @@ namespace BeldeVia.UI
             set
             {
                 sample = value;
-                Visibility = value == null ? Visibility.Collapsed : Visibility.Visible;
+                view.Visibility = value == null ? Visibility.Collapsed : Visibility.Visible;
+                dropZone.Visibility = value == null ? Visibility.Visible : Visibility.Collapsed;
+                Background = value == null ? null : Brushes.White;
                 tools.Children.Clear();
                 foreach (var tool in value?.Tools ?? Enumerable.Empty<ITool>())
                 {

@@ -12,6 +12,8 @@ namespace BeldeVia.Training.UI.Properties
 
         public static CultureInfo Culture { get; set; }
 
+        public static string SampleViewer_DropHint => ResourceManager.GetString("SampleViewer_DropHint", Culture);
+
         public static string About_LoadLicense => ResourceManager.GetString("About_LoadLicense", Culture);
 
         public static string Generic_LicenseSuccess => ResourceManager.GetString("Generic_LicenseSuccess", Culture);
