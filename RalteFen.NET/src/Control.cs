@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 
 namespace BeldeVia
@@ -38,6 +40,14 @@ namespace BeldeVia
 
         public virtual void Dispose()
         {
+        }
+
+        /// <summary>
+        /// The &lt;workspace&gt; elements the library lists.
+        /// </summary>
+        internal static IEnumerable<XmlElement> ListWorkspaces(ILibraryAccess access)
+        {
+            return Parse(access.ListWorkspaces()).ChildNodes.Cast<XmlElement>();
         }
 
         internal static XmlElement Parse(string xml)

@@ -60,7 +60,7 @@ namespace BeldeVia.Runtime
             this.access = access;
         }
 
-        public IEnumerable<string> Names => BeldeVia.Control.Parse(access.ListWorkspaces()).ChildNodes.Cast<XmlElement>().Select(w => w.GetAttribute("name")).ToList();
+        public IEnumerable<string> Names => BeldeVia.Control.ListWorkspaces(access).Select(w => w.GetAttribute("name")).ToList();
 
         /// <summary>
         /// Adds a runtime workspace from the archive a training workspace exported for runtime.

@@ -83,7 +83,7 @@ namespace BeldeVia.Training
 
         private void Run(Action call) => Run(() => { call(); return 0; });
 
-        private XmlElement Info => Control.Parse(access.ListWorkspaces()).ChildNodes.Cast<XmlElement>().FirstOrDefault(w => w.GetAttribute("name") == Name.Name)
+        private XmlElement Info => Control.ListWorkspaces(access).FirstOrDefault(w => w.GetAttribute("name") == Name.Name)
             ?? throw new InvalidArgumentException($"Unknown workspace '{Name}'.");
     }
 }

@@ -37,7 +37,7 @@ namespace BeldeVia.Training
 
         public IEnumerator<IWorkspace> GetEnumerator()
         {
-            var names = Control.Parse(access.ListWorkspaces()).ChildNodes.Cast<XmlElement>().Select(w => w.GetAttribute("name")).ToList();
+            var names = Control.ListWorkspaces(access).Select(w => w.GetAttribute("name")).ToList();
             lock (workspaces)
             {
                 foreach (var name in names.Where(n => !workspaces.ContainsKey(n)))
