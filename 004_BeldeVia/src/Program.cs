@@ -353,8 +353,8 @@ namespace BeldeVia
 					}
 					else
 					{
-						// With redirected input, Ctrl-C is not treated as input, so only
-						// CancelKeyPress can signal the exit event.
+						// With redirected input, Ctrl-C is not treated as input, so
+						// CancelKeyPress (or, under Mono, SIGINT below) signals the exit event.
 						Console.CancelKeyPress += (object o, ConsoleCancelEventArgs a) =>
 						{
 							Console.WriteLine("Ctrl-C (delegate) occured");

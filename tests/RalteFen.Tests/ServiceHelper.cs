@@ -110,6 +110,21 @@ namespace RalteFen.Tests
             return Http.SendAsync(request).Result;
         }
 
+        /// <summary>
+        /// A POST with no body and no Content-Length, as the README's `curl -X POST` sends it; returns the status line.
+        /// </summary>
+        public static string PostWithoutBody(string url)
+        {
+            var uri = new Uri(url);
+            using (var client = new TcpClient(uri.Host, uri.Port))
+            using (var stream = client.GetStream())
+            {
+                var request = Encoding.ASCII.GetBytes($"POST {uri.PathAndQuery} HTTP/1.1\r\nHost: {uri.Authority}\r\nConnection: close\r\n\r\n");
+                stream.Write(request, 0, request.Length);
+                return new StreamReader(stream).ReadLine();
+            }
+        }
+
         public static string Text(this HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
     }
 }

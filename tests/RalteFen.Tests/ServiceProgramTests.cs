@@ -63,7 +63,9 @@ namespace RalteFen.Tests
 
             Assert.Equal(HttpStatusCode.NoContent, ServiceHelper.Send(HttpMethod.Post, address + "runtime/AddWorkspace?workspace=one", "<workspace runtime=\"true\"/>").StatusCode);
             Assert.Equal(HttpStatusCode.NoContent, ServiceHelper.Send(HttpMethod.Post, address + "runtime/AddWorkspace?workspace=two", "<workspace runtime=\"true\"/>").StatusCode);
-            Assert.Equal(HttpStatusCode.NoContent, ServiceHelper.Send(HttpMethod.Post, address + "runtime/RemoveWorkspace?workspace=one").StatusCode);
+            // Mono's listener answers it 411 itself, yet makes the call: the service must outlive it.
+            Assert.StartsWith("HTTP/1.1 ", ServiceHelper.PostWithoutBody(address + "runtime/RemoveWorkspace?workspace=one"));
+            Assert.DoesNotContain("name=\"one\"", ServiceHelper.Send(HttpMethod.Get, address + "runtime/ListWorkspaces").Text());
             var training = ServiceHelper.Send(HttpMethod.Get, address + "training/ListWorkspaces");
             Assert.Equal(HttpStatusCode.NotFound, training.StatusCode);
 

@@ -171,14 +171,21 @@ namespace BeldeVia.Remote.Service.Http
 
         private static void Answer(HttpListenerResponse response, int status, string contentType, byte[] body)
         {
-            response.StatusCode = status;
-            if (contentType != null)
+            try
             {
-                response.ContentType = contentType;
+                response.StatusCode = status;
+                if (contentType != null)
+                {
+                    response.ContentType = contentType;
+                }
+                response.ContentLength64 = body.Length;
+                response.OutputStream.Write(body, 0, body.Length);
+                response.Close();
             }
-            response.ContentLength64 = body.Length;
-            response.OutputStream.Write(body, 0, body.Length);
-            response.Close();
+            catch (ObjectDisposedException)
+            {
+                // The listener already answered and closed it (Mono: 411 to a POST without a body).
+            }
         }
     }
 }
