@@ -29,27 +29,37 @@ namespace BeldeVia.Training.GUI
         public void Listen()
         {
             closed = false;
+            Accept(new NamedPipeServerStream(PipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances));
+        }
+
+        /// <summary>
+        /// Waits for a connection on the pipe instance and reads it to its end. A sender keeps its
+        /// connections open until it exits, so each connection gets a free instance for the next one.
+        /// </summary>
+        private void Accept(NamedPipeServerStream pipe)
+        {
             new Thread(() =>
             {
-                using (var pipe = new NamedPipeServerStream(PipeName, PipeDirection.In))
+                using (pipe)
                 {
-                    while (!closed)
+                    pipe.WaitForConnection();
+                    if (closed)
                     {
-                        pipe.WaitForConnection();
-                        var text = new MemoryStream();
-                        try
-                        {
-                            pipe.CopyTo(text);
-                        }
-                        catch (IOException)
-                        {
-                            // The client went away.
-                        }
-                        pipe.Disconnect();
-                        if (!closed && text.Length > 0)
-                        {
-                            received(Encoding.UTF8.GetString(text.ToArray()));
-                        }
+                        return;
+                    }
+                    Accept(new NamedPipeServerStream(PipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances));
+                    var text = new MemoryStream();
+                    try
+                    {
+                        pipe.CopyTo(text);
+                    }
+                    catch (IOException)
+                    {
+                        // The client went away.
+                    }
+                    if (!closed && text.Length > 0)
+                    {
+                        received(Encoding.UTF8.GetString(text.ToArray()));
                     }
                 }
             }) { IsBackground = true, Name = PipeName }.Start();

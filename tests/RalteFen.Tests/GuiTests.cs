@@ -39,19 +39,19 @@ namespace RalteFen.Tests
             server.Listen();
             try
             {
-                foreach (var file in new[] { "a.vwsa", "b.vwsa" })
+                // As the App sends: a connection a file, each left open until all are sent.
+                var clients = new[] { "a.vwsa", "b.vwsa", "c.vwsa" }.Select(file =>
                 {
-                    using (var client = new NamedPipeClientStream(".", PipeServer.PipeName, PipeDirection.Out))
-                    {
-                        client.Connect(2000);
-                        var writer = new StreamWriter(client);
-                        writer.Write(file);
-                        writer.Flush();
-                    }
-                }
-                Assert.True(received.TryTake(out var first, 5000));
-                Assert.True(received.TryTake(out var second, 5000));
-                Assert.Equal(new[] { "a.vwsa", "b.vwsa" }, new[] { first, second });
+                    var client = new NamedPipeClientStream(".", PipeServer.PipeName, PipeDirection.Out);
+                    client.Connect(2000);
+                    var writer = new StreamWriter(client);
+                    writer.Write(file);
+                    writer.Flush();
+                    return client;
+                }).ToList();
+                clients.ForEach(client => client.Dispose());
+                var files = Enumerable.Range(0, 3).Select(i => received.TryTake(out var file, 5000) ? file : null);
+                Assert.Equal(new[] { "a.vwsa", "b.vwsa", "c.vwsa" }, files.OrderBy(file => file));
             }
             finally
             {
