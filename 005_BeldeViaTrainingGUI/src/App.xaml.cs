@@ -181,6 +181,12 @@ namespace BeldeVia.Training.GUI
                     System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("EN-US", false);
                 }
             }
+            else
+            {
+                // Otherwise the language chosen in the menu (SwitchLanguage) applies.
+                System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo(BeldeVia.Training.GUI.Properties.Settings.Default.Culture, false);
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(BeldeVia.Training.GUI.Properties.Settings.Default.Culture, false);
+            }
 
             startupDialog = new Startup();
 

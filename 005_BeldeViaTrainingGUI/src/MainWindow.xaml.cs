@@ -222,6 +222,11 @@ namespace BeldeVia.Training.GUI
                 },
                 (o, e) => e.CanExecute = (bool)true));
 
+            // The new warnings: the log at its warnings level, which clears the flag.
+            this.CommandBindings.Add(new SaveCommandBinding(Commands.LogWarnMessages,
+                (o, e) => Commands.LogMessages.Execute("1", this),
+                (o, e) => e.CanExecute = (bool)true));
+
             this.CommandBindings.Add(new SaveCommandBinding(Commands.About,
                 (o, e) =>
                 {

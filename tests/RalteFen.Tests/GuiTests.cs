@@ -66,7 +66,11 @@ namespace RalteFen.Tests
         {
             RalteFenSuiteServiceLocator.Initialize();
             Assert.True(ServiceLocator.IsInitialized);
-            Assert.IsType<DatabaseOverviewViewModel>(ServiceLocator.Instance.GetNewInstance<IDatabaseOverviewViewModelFactory>().Create(null));
+            // No database, no view model: a closed workspace leaves the panels empty.
+            Assert.Null(ServiceLocator.Instance.GetNewInstance<IViewerViewModelFactory>().Create(null));
+            Assert.Null(ServiceLocator.Instance.GetNewInstance<IDatabaseExplorerViewModelFactory>().Create(null, null));
+            Assert.Null(ServiceLocator.Instance.GetNewInstance<IDatabaseOverviewViewModelFactory>().Create(null));
+            Assert.IsType<ToolParametersViewModel>(ServiceLocator.Instance.GetNewInstance<IToolParametersViewModelFactory>().Create(null));
             ServiceLocator.Instance.Unregister<IToolParametersViewModelFactory>();
             Assert.Throws<LogicException>(() => ServiceLocator.Instance.GetNewInstance<IToolParametersViewModelFactory>());
             RalteFenSuiteServiceLocator.Initialize();

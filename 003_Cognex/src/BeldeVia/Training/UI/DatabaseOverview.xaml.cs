@@ -15,14 +15,17 @@ namespace BeldeVia.Training.UI
 
         public event FilterRequestHandler FilterRequested;
 
+        // With no database (no view model) there is nothing to filter: the buttons do nothing.
         private void AllViewsClick(object sender, RoutedEventArgs e)
         {
-            FilterRequested?.Invoke(new Filter());
+            if (DataContext != null)
+                FilterRequested?.Invoke(new Filter());
         }
 
         private void LabeledFirstClick(object sender, RoutedEventArgs e)
         {
-            FilterRequested?.Invoke(new Filter("", "labeled", true));
+            if (DataContext != null)
+                FilterRequested?.Invoke(new Filter("", "labeled", true));
         }
     }
 }

@@ -32,11 +32,8 @@ namespace BeldeVia.Training.UI
                 header.Text = value == null ? "" : value.DisplayName + (Stream == null ? "" : " / " + Stream.Name);
                 tools.ItemsSource = Stream?.Tools.Descendants.ToList();
                 Tool = null;
-                // With a stream, no tool selected means the stream's own database.
-                if (Stream != null)
-                {
-                    ToolSelected?.Invoke(null);
-                }
+                // No tool selected means the stream's own database; with no stream, none.
+                ToolSelected?.Invoke(null);
             }
         }
 

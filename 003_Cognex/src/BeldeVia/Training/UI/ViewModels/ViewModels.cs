@@ -70,6 +70,9 @@ namespace BeldeVia.Training.UI.ViewModels
         string DisplayChannelFormat { get; set; }
     }
 
+    /// <summary>
+    /// No database, no view model: null for a null database.
+    /// </summary>
     public interface IViewerViewModelFactory
     {
         IViewerViewModel Create(IDatabase database);
@@ -121,7 +124,7 @@ namespace BeldeVia.Training.UI.ViewModels
 
     public class ViewerViewModelFactory : IViewerViewModelFactory
     {
-        public IViewerViewModel Create(IDatabase database) => new ViewerViewModel(database);
+        public IViewerViewModel Create(IDatabase database) => database == null ? null : new ViewerViewModel(database);
     }
 
     /// <summary>
@@ -143,6 +146,9 @@ namespace BeldeVia.Training.UI.ViewModels
         ObservableCollection<Filter> RecentFilters { get; }
     }
 
+    /// <summary>
+    /// No database, no view model: null for a null database.
+    /// </summary>
     public interface IDatabaseExplorerViewModelFactory
     {
         IDatabaseExplorerViewModel Create(IDatabase database, ObservableCollection<Filter> recentFilters);
@@ -199,7 +205,7 @@ namespace BeldeVia.Training.UI.ViewModels
 
     public class DatabaseExplorerViewModelFactory : IDatabaseExplorerViewModelFactory
     {
-        public IDatabaseExplorerViewModel Create(IDatabase database, ObservableCollection<Filter> recentFilters) => new DatabaseExplorerViewModel(database, recentFilters);
+        public IDatabaseExplorerViewModel Create(IDatabase database, ObservableCollection<Filter> recentFilters) => database == null ? null : new DatabaseExplorerViewModel(database, recentFilters);
     }
 
     /// <summary>
@@ -229,6 +235,9 @@ namespace BeldeVia.Training.UI.ViewModels
         IReadOnlyList<SummaryRow> Rows { get; }
     }
 
+    /// <summary>
+    /// No database, no view model: null for a null database.
+    /// </summary>
     public interface IDatabaseOverviewViewModelFactory
     {
         IDatabaseOverviewViewModel Create(IDatabase database);
@@ -275,7 +284,7 @@ namespace BeldeVia.Training.UI.ViewModels
 
     public class DatabaseOverviewViewModelFactory : IDatabaseOverviewViewModelFactory
     {
-        public IDatabaseOverviewViewModel Create(IDatabase database) => new DatabaseOverviewViewModel(database);
+        public IDatabaseOverviewViewModel Create(IDatabase database) => database == null ? null : new DatabaseOverviewViewModel(database);
     }
 
     /// <summary>
