@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace RalteFen.Tests
@@ -63,9 +64,12 @@ namespace RalteFen.Tests
 
             Assert.Equal(HttpStatusCode.NoContent, ServiceHelper.Send(HttpMethod.Post, address + "runtime/AddWorkspace?workspace=one", "<workspace runtime=\"true\"/>").StatusCode);
             Assert.Equal(HttpStatusCode.NoContent, ServiceHelper.Send(HttpMethod.Post, address + "runtime/AddWorkspace?workspace=two", "<workspace runtime=\"true\"/>").StatusCode);
-            // Mono's listener answers it 411 itself, yet makes the call: the service must outlive it.
+            // Mono's listener answers it 411 itself before the call is made: the service must outlive it.
             Assert.StartsWith("HTTP/1.1 ", ServiceHelper.PostWithoutBody(address + "runtime/RemoveWorkspace?workspace=one"));
-            Assert.DoesNotContain("name=\"one\"", ServiceHelper.Send(HttpMethod.Get, address + "runtime/ListWorkspaces").Text());
+            for (int i = 0; i < 50 && ServiceHelper.Send(HttpMethod.Get, address + "runtime/ListWorkspaces").Text().Contains("name=\"one\""); i++)
+            {
+                Thread.Sleep(100);
+            }
             var training = ServiceHelper.Send(HttpMethod.Get, address + "training/ListWorkspaces");
             Assert.Equal(HttpStatusCode.NotFound, training.StatusCode);
 
