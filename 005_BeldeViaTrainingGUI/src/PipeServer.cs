@@ -29,15 +29,16 @@ namespace BeldeVia.Training.GUI
         public void Listen()
         {
             closed = false;
-            Accept(new NamedPipeServerStream(PipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances));
+            Accept();
         }
 
         /// <summary>
-        /// Waits for a connection on the pipe instance and reads it to its end. A sender keeps its
+        /// Waits for a connection on a new pipe instance and reads it to its end. A sender keeps its
         /// connections open until it exits, so each connection gets a free instance for the next one.
         /// </summary>
-        private void Accept(NamedPipeServerStream pipe)
+        private void Accept()
         {
+            var pipe = new NamedPipeServerStream(PipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
             new Thread(() =>
             {
                 using (pipe)
@@ -47,7 +48,7 @@ namespace BeldeVia.Training.GUI
                     {
                         return;
                     }
-                    Accept(new NamedPipeServerStream(PipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances));
+                    Accept();
                     var text = new MemoryStream();
                     try
                     {
