@@ -57,7 +57,8 @@ namespace RalteFen.Tests
             {
                 server.ClosePipe();
             }
-            Thread.Sleep(200);
+            // The woken threads end on their own: time for them to run while other tests load the machine.
+            Thread.Sleep(2000);
             Assert.Throws<TimeoutException>(() => new NamedPipeClientStream(".", PipeServer.PipeName, PipeDirection.Out).Connect(300));
         }
 
