@@ -166,7 +166,7 @@ namespace BeldeVia
 					// Set train image cache
 					if (!string.IsNullOrEmpty(commandLine.TrainingImageCachePath.Value))
 					{
-						control.GlobalConfig("training_image_cache_path=" + commandLine.TrainingImageCachePath);
+						control.GlobalConfig("training_image_cache_path=" + commandLine.TrainingImageCachePath.Value);
 					}
 
 					// Setup runtime service in the service commandline so people can access runtime through the service

@@ -124,7 +124,7 @@ namespace BeldeVia.Training.GUI
                     }
                     Environment.Exit(0);
                 }
-                catch (BeldeVia.Exception)
+                catch (System.Exception)
                 {
                     MessageBox.Show(string.Format(BeldeVia.Training.GUI.Properties.Resources.RestoreFailure, e.Filename),
                         BeldeVia.Training.GUI.Properties.Resources.StartingRaltefenSuite, MessageBoxButton.OK,
@@ -260,9 +260,11 @@ namespace BeldeVia.Training.GUI
                                 var pipeName = "raltefen_" + process.Id;
                                 var pipeClient = new NamedPipeClientStream(".", pipeName, PipeDirection.Out);
                                 pipeClient.Connect(2000);
-                                StreamWriter sw = new StreamWriter(pipeClient);
-                                sw.Write(arg);
-                                sw.Flush();
+                                using (StreamWriter sw = new StreamWriter(pipeClient))
+                                {
+                                    sw.Write(arg);
+                                    sw.Flush();
+                                }
                             }
                             
                             // This instance exits only after every file was sent to one instance.
@@ -641,7 +643,7 @@ namespace BeldeVia.Training.GUI
 
             if (!String.IsNullOrEmpty(CommandLineOptions.TrainingImageCachePath.Value))
             {
-                (control as BeldeVia.Local.Control).GlobalConfig($"training_image_cache_path={CommandLineOptions.TrainingImageCachePath}");
+                (control as BeldeVia.Local.Control).GlobalConfig($"training_image_cache_path={CommandLineOptions.TrainingImageCachePath.Value}");
             }
 
             // Autosave is only for local version of suite

@@ -62,12 +62,8 @@ namespace BeldeVia.Training.GUI
             Properties.Resources.LogMessages,
             typeof(Commands));
 
-        /// <summary>
-        /// This command shares its display text with LogMessages. Only its name, the second
-        /// argument, is different, so menus show the same label for both.
-        /// </summary>
         public static readonly RoutedUICommand LogWarnMessages = new RoutedUICommand(
-            Properties.Resources.LogMessages,
+            Properties.Resources.LogWarningMessages,
             Properties.Resources.LogWarningMessages,
             typeof(Commands));
 

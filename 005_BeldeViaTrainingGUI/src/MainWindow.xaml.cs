@@ -117,6 +117,8 @@ namespace BeldeVia.Training.GUI
                         // toggled through the tool chain's dispatcher.
                         toolChain.Dispatcher.Invoke(new Action(() =>
                         {
+                            if (FullscreenTimer != o2) // released (or pressed anew) before this queued call ran
+                                return;
                             FullscreenTimer.Stop();
                             FullscreenTimer = null;
                             if (IsProductionMode) // second check on the current mode is needed, because when resetting the runtime tool (different Stream) the sampleviewer is reset, which resets the mode

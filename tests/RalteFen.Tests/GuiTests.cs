@@ -39,7 +39,7 @@ namespace RalteFen.Tests
             server.Listen();
             try
             {
-                // As the App sends: a connection a file, each left open until all are sent.
+                // A connection a file, as the App sends; here each is left open until all are sent.
                 var clients = new[] { "a.vwsa", "b.vwsa", "c.vwsa" }.Select(file =>
                 {
                     var client = new NamedPipeClientStream(".", PipeServer.PipeName, PipeDirection.Out);
