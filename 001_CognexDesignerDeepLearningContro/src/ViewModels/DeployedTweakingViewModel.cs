@@ -211,18 +211,20 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels
                 {
                     if (SubTask.TrainingWorkspace != null)
                     {
-                        var saveDialog = new SaveFileDialog()
+                        // A file dialog is made and shown on the UI thread, and this task runs on the thread pool.
+                        var saveDialog = Application.Current.Dispatcher.Invoke(() => new SaveFileDialog()
                         {
                             Title = Resources.LocateTrainingWorkspace,
                             Filter = Resources.RalteFenWorkspaceArchive + "|*.vwsa"
-                        };
-                        if (saveDialog.ShowDialog() == true)
+                        });
+                        if (Application.Current.Dispatcher.Invoke(() => saveDialog.ShowDialog()) == true)
                         {
                             Busy = true;
                             // FileMode.Create overwrites an existing file of the chosen name.
                             using (FileStream stream = new FileStream(saveDialog.FileName, FileMode.Create))
+                            using (var archive = SubTask.TrainingWorkspace.Export(true))
                             {
-                                SubTask.TrainingWorkspace.Export(true).CopyTo(stream);
+                                archive.CopyTo(stream);
                             }
                         }
 
@@ -245,8 +247,8 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels
             get { return _block != null ? _block.Name : Resources.Database; }
             set
             {
-                // Skip repeated assignments so the property changes are not raised again.
-                if (_currentSubject == value) return;
+                // Skip assigning the subject already selected, so the property changes are not raised again.
+                if (CurrentSubject == value) return;
                 _currentSubject = value;
                 if (value == Resources.Database)
                 {

@@ -659,7 +659,7 @@ namespace BeldeVia.Training.UI
                     // no image is written.
                     var matrix = Application.Current.Dispatcher.Invoke(() =>
                     {
-                        var width = Math.Max(Math.Min(300, Math.Sqrt(countTags) * 70), 400);
+                        var width = Math.Min(Math.Max(300, Math.Sqrt(countTags) * 70), 400);
 
                         var conf = new ConfusionMatrix {DataContext = xml};
                         var box = new Viewbox {Child = conf, Width = width, VerticalAlignment = VerticalAlignment.Top};
@@ -909,9 +909,10 @@ namespace BeldeVia.Training.UI
                 w.RenderBeginTag(HtmlTextWriterTag.Td);
                 w.Write(ReportResources._0Samples1Trained, xml.SelectSingleNode("//counts/@views").Value, xml.SelectSingleNode("//counts/@trained").Value);
 
-                // View keys in the filter's order; their count sets the progress length, one step
-                // per written view group.
-                var keys = database.List(filter.Value, filter.SortCriteria, filter.Ascending);
+                // View keys in the filter's order (no filter lists as an empty one does); their
+                // count sets the progress length, one step per written view group.
+                var listed = filter ?? new Filter();
+                var keys = database.List(listed.Value, listed.SortCriteria, listed.Ascending);
                 if (progressControl != null)
                 {
                     progressControl.TargetLength = keys.Count;
@@ -1056,7 +1057,7 @@ namespace BeldeVia.Training.UI
                                             // Each outer point becomes an x,y pair followed by a
                                             // comma, rounded to whole pixels, forming the poly
                                             // coords list.
-                                            coords.AppendFormat(CultureInfo.InstalledUICulture, "{0:0},", pose.Transform(p));
+                                            coords.AppendFormat(CultureInfo.InvariantCulture, "{0:0},", pose.Transform(p));
                                         }
 
                                         w.AddAttribute(HtmlTextWriterAttribute.Shape, "poly");
