@@ -22,7 +22,7 @@ namespace RalteFen.Tests
             Assert.Equal(new[] { "0", "1" }, options.GpuDevices.Value);
             Assert.Equal(OptimizedGpuMemoryOverride.Bytes, options.OptimizedGpuMemoryOverride.Value);
             Assert.Equal(2UL * 1024 * 1024, options.OptimizedGpuMemoryBytes);
-            Assert.Equal("training_image_cache_path=/tmp/cache", "training_image_cache_path=" + options.TrainingImageCachePath);
+            Assert.Equal("/tmp/cache", options.TrainingImageCachePath.Value);
             Assert.True(options.RuntimeOnly.Value);
             Assert.False(options.EnableRuntime.Value);
             Assert.Equal(OptimizedGpuMemoryOverride.None, Parse().OptimizedGpuMemoryOverride.Value);

@@ -93,10 +93,5 @@ namespace BeldeVia.Common.CommandLine
             }
             Value = (T)value;
         }
-
-        public override string ToString()
-        {
-            return Value is IEnumerable<string> list && !(Value is string) ? string.Join(",", list) : Convert.ToString(Value, CultureInfo.InvariantCulture);
-        }
     }
 }
