@@ -51,16 +51,16 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro
 			// test, so IsDeployed must not change in between.
 			if (!DeployedViewModel.IsDeployed)
 			{
-				var rt = Locator.Current.GetInstance<IRuntime>();
-				rt.Starting += this.Rt_Starting;
-				rt.Stopping += this.Rt_Stopped;
+				var runtime = Locator.Current.GetInstance<IRuntime>();
+				runtime.Starting += this.Runtime_Starting;
+				runtime.Stopping += this.Runtime_Stopping;
 			}
 		}
 
-		private void Rt_Starting(object sender, EventArgs e)
+		private void Runtime_Starting(object sender, EventArgs e)
 		{
 		}
-		private void Rt_Stopped(object sender, EventArgs e)
+		private void Runtime_Stopping(object sender, EventArgs e)
 		{
 
 			// When the runtime stops, the selection, the shown blocks and the saved references are
@@ -121,9 +121,9 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro
 		{
 			if (!DeployedViewModel.IsDeployed)
 			{
-				var rt = Locator.Current.GetInstance<IRuntime>();
-				rt.Starting -= this.Rt_Starting;
-				rt.Stopping -= this.Rt_Stopped;
+				var runtime = Locator.Current.GetInstance<IRuntime>();
+				runtime.Starting -= this.Runtime_Starting;
+				runtime.Stopping -= this.Runtime_Stopping;
 			}
 			CommandBindings.Clear();
 		}

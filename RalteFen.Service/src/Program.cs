@@ -100,7 +100,7 @@ namespace BeldeVia
 				return;
 			}
 
-			BeldeVia.Local.LibraryAccess lockJob = null;
+			BeldeVia.Local.LibraryAccess libraryAccess = null;
 			BeldeVia.Runtime.Local.Control runtimeControl = null;
 			BeldeVia.Remote.Service.Http.Service service = null;
 
@@ -140,10 +140,10 @@ namespace BeldeVia
 					{
 						runtimeWorkspaceManager.Path = commandLine.RuntimeWorkspacePath.Value;
 					}
-					lockJob = new BeldeVia.Runtime.Remote.Service.LibraryAccess(runtimeWorkspaceManager);
-					// In runtime-only mode the shared lockJob must be a runtime LibraryAccess,
+					libraryAccess = new BeldeVia.Runtime.Remote.Service.LibraryAccess(runtimeWorkspaceManager);
+					// In runtime-only mode the shared libraryAccess must be a runtime LibraryAccess,
 					// since the same object is cast here and later passed to the HTTP service.
-					control = new BeldeVia.Runtime.Local.Control((BeldeVia.Runtime.Local.LibraryAccess)lockJob,
+					control = new BeldeVia.Runtime.Local.Control((BeldeVia.Runtime.Local.LibraryAccess)libraryAccess,
 																																	commandLine.GpuMode.Value,
 																																	commandLine.GpuDevices.Value.ToList(),
 																																	commandLine.DebugLogging.Value);
@@ -158,8 +158,8 @@ namespace BeldeVia
 						trainingWorkspaceManager.Path = commandLine.TrainingWorkspacePath.Value;
 					}
 					Console.WriteLine("Setting training workspace path to '{0}'", trainingWorkspaceManager.Path);
-					lockJob = new BeldeVia.Training.Remote.Service.Http.HttpLibraryAccess(trainingWorkspaceManager);
-					control = new BeldeVia.Training.Local.Control((BeldeVia.Training.Local.LibraryAccess)lockJob,
+					libraryAccess = new BeldeVia.Training.Remote.Service.Http.HttpLibraryAccess(trainingWorkspaceManager);
+					control = new BeldeVia.Training.Local.Control((BeldeVia.Training.Local.LibraryAccess)libraryAccess,
 																																	 commandLine.GpuMode.Value,
 																																	 commandLine.GpuDevices.Value.ToList(),
 																																	 commandLine.DebugLogging.Value);
@@ -204,7 +204,7 @@ namespace BeldeVia
 				// version
 				Console.WriteLine("Using library v{0}", control.CLibraryVersion);
 				Console.WriteLine("Available/selected compute devices:");
-				var computeDevices = ((ILibraryAccess)lockJob).ListComputeDevices(null);
+				var computeDevices = libraryAccess.ListComputeDevices(null);
 				XmlDocument cdDoc = new XmlDocument();
 				cdDoc.LoadXml(computeDevices);
 				var cdNodes = cdDoc.SelectNodes("//device");
@@ -261,7 +261,7 @@ namespace BeldeVia
 					{
 						service = new BeldeVia.Remote.Service.Http.Service(BeldeVia.Local.LibraryImage.Factory, addresses.ToArray());
 					}
-					service.Start(lockJob);
+					service.Start(libraryAccess);
 
 					System.Timers.Timer autosaveTimer = null;
 					if (!commandLine.RuntimeOnly.Value)
@@ -457,9 +457,9 @@ namespace BeldeVia
 				{
 					control.Dispose();
 				}
-				if (lockJob != null)
+				if (libraryAccess != null)
 				{
-					lockJob.Dispose();
+					libraryAccess.Dispose();
 				}
 			}
 		}

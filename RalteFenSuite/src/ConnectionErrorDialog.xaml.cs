@@ -29,13 +29,13 @@ namespace BeldeVia.Training.GUI
 
         public string Message => isTimeout ? Properties.Resources.ConnectionErrorDialog_TimeoutDetected : Properties.Resources.ConnectionErrorDialog_TryingToReconnect;
 
-        public ConnectionErrorDialog(string serverAdress, Action closeAction)
+        public ConnectionErrorDialog(string serverAddress, Action closeAction)
         {
             // DataContext is set before InitializeComponent, so the bindings resolve against this
             // window as soon as they are created.
             this.DataContext = this;
 
-            this.serverAddress = serverAdress;
+            this.serverAddress = serverAddress;
             close = closeAction;
             InitializeComponent();
         }

@@ -79,8 +79,8 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels
                 var viewName = match.Groups[2].Value;
                 // Only the first block with that name is used.
                 var viewTag = SubTask.ChildDeepLearningBlocks.Where(toolBlock => toolBlock.Name == toolName)
-                    .Select(toolBlock => new {toolBlock,vProCompability = toolBlock.ProductSpecificBehavior as VisionProBlockBehavior})
-                    .Select(e=>e.vProCompability.ViewTags[viewName])
+                    .Select(toolBlock => new {toolBlock,visionProBehavior = toolBlock.ProductSpecificBehavior as VisionProBlockBehavior})
+                    .Select(e=>e.visionProBehavior.ViewTags[viewName])
                     .FirstOrDefault();
                 if (viewTag != null)
                 {
@@ -121,10 +121,10 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels
                 foreach (var toolBlock in SubTask.ChildDeepLearningBlocks)
                 {
                     // Blocks without VisionProBlockBehavior contribute no records.
-                    var vProTool = toolBlock.ProductSpecificBehavior as VisionProBlockBehavior;
-                    if (vProTool != null)
+                    var visionProBehavior = toolBlock.ProductSpecificBehavior as VisionProBlockBehavior;
+                    if (visionProBehavior != null)
                     {
-                        foreach (var viewTag in vProTool.ViewTags.Values
+                        foreach (var viewTag in visionProBehavior.ViewTags.Values
                             .Where(tags => !tags.Cleared))
                         {
                             SelectableRecords.Add((ICogRecord)viewTag.RecordTag.GetValue());

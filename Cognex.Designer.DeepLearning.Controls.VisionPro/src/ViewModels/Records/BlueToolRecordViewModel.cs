@@ -48,13 +48,13 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels.Records
                 // True only if no feature in any view has graphics visible. No views or no
                 // features also give true. Example: view A with all features hidden and view B
                 // with one visible gives false.
-                bool startingValue = true;
+                bool allFeaturesAreHidden = true;
                 foreach (BlueViewRecord blueView in BlueToolRecord.Views)
                 {
-                    startingValue &= blueView.Features.All(feature => !feature.GraphicsVisible);
+                    allFeaturesAreHidden &= blueView.Features.All(feature => !feature.GraphicsVisible);
                 }
 
-                return startingValue;
+                return allFeaturesAreHidden;
             }
         }
         
@@ -74,13 +74,13 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels.Records
         {
             get
             {
-                bool startingValue = true;
+                bool allModelsAreHidden = true;
                 foreach (BlueViewRecord blueView in BlueToolRecord.Views)
                 {
-                    startingValue &= blueView.Models.All(model => !model.GraphicsVisible);
+                    allModelsAreHidden &= blueView.Models.All(model => !model.GraphicsVisible);
                 }
 
-                return startingValue;
+                return allModelsAreHidden;
             }
         }
         

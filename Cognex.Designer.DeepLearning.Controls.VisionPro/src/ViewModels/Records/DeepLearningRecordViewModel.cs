@@ -48,9 +48,9 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels.Records
             {
                 returnViewModel = new GreenToolRecordViewModel(greenToolRecord, parent);
             }
-            else if (record is Record vadeRecord)
+            else if (record is Record deepLearningRecord)
             {
-                returnViewModel = new DeepLearningRecordViewModel(vadeRecord, parent);
+                returnViewModel = new DeepLearningRecordViewModel(deepLearningRecord, parent);
             }
             // Create a catch all for all other record types
             else

@@ -36,13 +36,13 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels.Records
             {
                 // True only if no tag in any view has graphics visible. No views or no tags also
                 // give true.
-                var startingValue = true;
+                var allTagsAreHidden = true;
                 foreach (var greenView in GreenToolRecord.Views)
                 {
-                    startingValue &= greenView.Tags.All(tag => !tag.GraphicsVisible);
+                    allTagsAreHidden &= greenView.Tags.All(tag => !tag.GraphicsVisible);
                 }
 
-                return startingValue;
+                return allTagsAreHidden;
             }
         }
         
