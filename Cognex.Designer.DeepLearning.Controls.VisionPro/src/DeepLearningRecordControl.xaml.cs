@@ -53,7 +53,7 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro
             }
 
             // Hosts the VisionPro display before any record is assigned to it.
-            this.WfHost.Child = (System.Windows.Forms.Control) _display;
+            this.WfHost.Child = _display;
 
             // Must be called on the UI thread. Later property-change handlers use this context to
             // marshal UpdateRecords back onto it.

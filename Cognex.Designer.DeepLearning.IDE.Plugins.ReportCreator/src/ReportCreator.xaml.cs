@@ -62,7 +62,6 @@ namespace Cognex.Designer.DeepLearning.IDE.Plugins
                 },
                 (o, e) => { e.CanExecute = BlockEditor != null; }));
 
-            Locator.Current.GetInstance<IDocumentManager>();
             var docManager = Locator.Current.GetInstance<IDocumentManager>();
             if (docManager.CurrentDocument is IDeepLearningBlockEditor)
             {
@@ -94,7 +93,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Plugins
             var explorer = BlockEditor.DatabaseExplorer;
             var viewer = BlockEditor.Viewer;
             var tooldatabase = explorer.Database as IToolDatabase;
-            var f = explorer.Filter;
+            var filter = explorer.Filter;
 
             // The suggested name is "<workspace> - <tool>", e.g. workspace "Line1" and tool
             // "Analyze" give "Line1 - Analyze".
@@ -118,7 +117,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Plugins
             CancellationToken ct = new CancellationToken();
             try
             {
-                this.ReportCreatorControl.CreateReport(dialog.FileName, tooldatabase, f, channelFormat, ct);
+                this.ReportCreatorControl.CreateReport(dialog.FileName, tooldatabase, filter, channelFormat, ct);
 
                 // This opens the finished .html file in whatever viewer is associated with that
                 // type.

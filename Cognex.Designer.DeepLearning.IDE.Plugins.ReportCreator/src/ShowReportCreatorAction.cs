@@ -27,7 +27,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Plugins
 
 		protected override void OnExecute(object obj)
 		{
-			_documentManager.ShowToolWindow("ReportCreator");
+			_documentManager.ShowToolWindow(ReportCreator.ToolName);
 		}
 
 		/// <summary>

@@ -105,7 +105,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Plugins
         private void currentDocumentChanged(object sender, EventArgs e)
         {
             // A document that is not a block editor leaves the last bound editor in place.
-            if (!(((sender as IDocumentManager).CurrentDocument as IDeepLearningBlockEditor) is IDeepLearningBlockEditor editor))
+            if (!((sender as IDocumentManager).CurrentDocument is IDeepLearningBlockEditor editor))
             {
                 return;
             }

@@ -104,7 +104,7 @@ namespace BeldeVia.Training.GUI
             {
                 // Opening the per-user configuration parses it now, so a corrupted user settings
                 // file shows up here rather than at the first settings access.
-                var config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal);
+                System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal);
             }
             catch (System.Configuration.ConfigurationErrorsException e)
             {

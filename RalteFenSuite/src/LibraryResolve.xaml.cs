@@ -31,7 +31,7 @@ namespace BeldeVia.Training.GUI
             var dlg = new OpenFileDialog
             {
                 Multiselect = false,
-                Filter = $"{"raltefen dll"}|*.dll"
+                Filter = "raltefen dll|*.dll"
             };
 
             // Show open file dialog box

@@ -90,7 +90,6 @@ namespace BeldeVia.Training.GUI
             // when someone clicks on the result panel
             sampleViewer.ToolSelected += (tool) =>
             {
-                var name = tool.Name;
                 // First throws InvalidOperationException when no descendant of the stream has the
                 // clicked tool's name.
                 var runtimetool = toolChain.Stream.Tools.Descendants.First(i => i.Name == tool.Name);
@@ -158,11 +157,11 @@ namespace BeldeVia.Training.GUI
 
             this.CommandBindings.Add(new SaveCommandBinding(Commands.ToggleFullScreen,
                 (o, e) => IsFullScreen = !IsFullScreen,
-                (o, e) => e.CanExecute = (bool)true));
+                (o, e) => e.CanExecute = true));
 
             this.CommandBindings.Add(new SaveCommandBinding(Commands.Exit,
                 (o, e) => this.Close(),
-                (o, e) => e.CanExecute = (bool)true));
+                (o, e) => e.CanExecute = true));
 
             this.CommandBindings.Add(new SaveCommandBinding(Commands.ManagePlugins,
                 (o, e) =>
@@ -170,7 +169,7 @@ namespace BeldeVia.Training.GUI
                     PluginManager.Show();
                     PluginManager.Activate();
                 },
-                (o, e) => e.CanExecute = (bool)true));
+                (o, e) => e.CanExecute = true));
 
             this.CommandBindings.Add(new SaveCommandBinding(Commands.Documentation,
                 (o, e) =>
@@ -196,11 +195,11 @@ namespace BeldeVia.Training.GUI
 
                     Process.Start(path);
                 },
-                (o, e) => e.CanExecute = (bool)true));
+                (o, e) => e.CanExecute = true));
 
             this.CommandBindings.Add(new SaveCommandBinding(Commands.Support,
                 (o, e) => Process.Start(Settings.Default.SupportURI),
-                (o, e) => e.CanExecute = (bool)true));
+                (o, e) => e.CanExecute = true));
 
             this.CommandBindings.Add(new SaveCommandBinding(Commands.LogMessages,
                 (o, e) =>
@@ -222,12 +221,12 @@ namespace BeldeVia.Training.GUI
                     // Opening the log viewer counts as having seen the new warnings.
                     NewWarningsAvailable = false;
                 },
-                (o, e) => e.CanExecute = (bool)true));
+                (o, e) => e.CanExecute = true));
 
             // The new warnings: the log at its warnings level, which clears the flag.
             this.CommandBindings.Add(new SaveCommandBinding(Commands.LogWarnMessages,
                 (o, e) => Commands.LogMessages.Execute("1", this),
-                (o, e) => e.CanExecute = (bool)true));
+                (o, e) => e.CanExecute = true));
 
             this.CommandBindings.Add(new SaveCommandBinding(Commands.About,
                 (o, e) =>
@@ -237,7 +236,7 @@ namespace BeldeVia.Training.GUI
                     about.DataContext = workspaceBrowser.Control;
                     about.ShowDialog();
                 },
-                (o, e) => e.CanExecute = (bool)true));
+                (o, e) => e.CanExecute = true));
 
             // register workspace browser commands
             this.CommandBindings.AddRange(workspaceBrowser.CommandBindings);
@@ -254,9 +253,8 @@ namespace BeldeVia.Training.GUI
             // handled through the dispatcher.
             PipeServer = new PipeServer(pipeLine =>
             {
-                var myLine = pipeLine;
                 Dispatcher.Invoke(() =>
-                    HandleArg(myLine));
+                    HandleArg(pipeLine));
             });
 
             // The keys are the culture codes stored in Settings.Default.Culture, and the values

@@ -28,7 +28,7 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels
         private IDeepLearningSubTask _task;
         private string _currentSubject;
         private Boolean busy;
-        internal List<DeepLearningBlockBase> blocks { get; set; }
+        private List<DeepLearningBlockBase> blocks;
         internal List<DeepLearningBlockBase> Blocks
         {
             get { return blocks; }

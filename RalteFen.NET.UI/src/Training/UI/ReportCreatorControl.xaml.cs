@@ -37,7 +37,7 @@ namespace BeldeVia.Training.UI
         public string ImageWidthString
         {
             get { return ImageWidth != 0 ? ImageWidth.ToString() : ReportResources.Original; }
-            set { ImageWidth = (value == ReportResources.Original) ? (uint)0 : uint.Parse(value); }
+            set { ImageWidth = (value == ReportResources.Original) ? 0 : uint.Parse(value); }
         }
 
         /// <summary>
