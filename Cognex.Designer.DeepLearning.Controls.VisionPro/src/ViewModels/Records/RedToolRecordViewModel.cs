@@ -28,7 +28,7 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels.Records
 			// Root must be set before the next two lines, which read it and subscribe to it.
 			Root = GetRootRecord();
 			// The object cast makes this a reference comparison with the heat map image.
-			IsShowingHeatmap = HasHeatMap() && Root.Content == (object)RedToolRecord.HeatMapImage;
+			IsShowingHeatmap = HasHeatMap() && Root.Content == RedToolRecord.HeatMapImage;
 			Root.PropertyChanged += RootOnPropertyChanged;
 		}
 
@@ -82,7 +82,7 @@ namespace Cognex.Designer.DeepLearning.Controls.VisionPro.ViewModels.Records
 			{
 				// When root content moves off the heat map image, heat map graphics are also
 				// hidden so they do not stay on.
-				IsShowingHeatmap = HasHeatMap() && Root.Content == (object)RedToolRecord.HeatMapImage;
+				IsShowingHeatmap = HasHeatMap() && Root.Content == RedToolRecord.HeatMapImage;
 				if (!IsShowingHeatmap)
 				{
 					RedToolRecord.SetHeatMapGraphicsVisibility(false);
